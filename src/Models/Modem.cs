@@ -248,7 +248,7 @@ namespace TwoGSMModems.Models
 
         /// <summary>
         /// Returns false only when the RSSI or voice setup commands fail. CLIP is retried up to 10
-        /// times, 500 ms apart, and its failure is tolerated. A failed SIM check yields SimMissing
+        /// times, 500 ms apart, and its failure is tolerated. A failed SIM check yields ConnectedNoSIM
         /// instead of an error.
         /// </summary>
         private bool SetupModem( out bool isSimInserted )
@@ -338,7 +338,7 @@ namespace TwoGSMModems.Models
                 return;
             }
             
-            ModemState = isSimInserted ? ModemState.Connected : ModemState.SimMissing;
+            ModemState = isSimInserted ? ModemState.Connected : ModemState.ConnectedNoSIM;
         }
 
         /// <summary>

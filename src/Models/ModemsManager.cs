@@ -214,7 +214,7 @@ namespace TwoGSMModems.Models
         }
 
         /// <summary>
-        /// Every state other than Connected, including SimMissing, counts as Disconnected.
+        /// Every state other than Connected, including ConnectedNoSIM, counts as Disconnected.
         /// </summary>
         private void AddModemStateChanged( ModemType modemType, ModemState modemState )
         {
