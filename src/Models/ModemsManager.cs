@@ -83,13 +83,14 @@ namespace TwoGSMModems.Models
         }
 
         /// <summary>
-        /// The modems are stopped first; then the flag is set and the event signalled so the queue
-        /// thread wakes and exits.
+        /// The modems and the audio relay are stopped first; then the flag is set and the event
+        /// signalled so the queue thread wakes and exits.
         /// </summary>
         public void Stop()
         {
             modemIn.Stop();
             modemOut.Stop();
+            worker.Stop();
             isStopRequest = true;
             queueEvent.Set();
         }
