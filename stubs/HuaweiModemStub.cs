@@ -1,6 +1,7 @@
 // Stand-in for a Huawei 3G USB modem, a device that is not on this machine. Its command and audio
 // ports are socat pseudo-terminal pairs: Modem opens one end, this class holds the far end. The far
-// command end answers each AT command with OK; without a SIM, AT+CPIN? and ATD answer ERROR.
+// command end answers each AT command with OK; without a SIM, AT+CPIN? and ATD answer ERROR. A test
+// can make it stay silent, as a busy modem does.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -47,6 +48,11 @@ namespace TwoGSMModems.Stubs
                 }
             }
         }
+
+        /// <summary>
+        /// While false, commands are still recorded but get no answer.
+        /// </summary>
+        public bool Answers { get; set; } = true;
 
         /// <summary>
         /// Sends an unsolicited line such as RING, ^CONN:1,0 or ^CEND:1,0,104,16.
@@ -145,7 +151,10 @@ namespace TwoGSMModems.Stubs
                 }
 
                 bool needsSim = command == "AT+CPIN?" || command.StartsWith( "ATD" );
-                commandFar.Write( needsSim && !hasSim ? "\r\nERROR\r\n" : "\r\nOK\r\n" );
+                if( Answers )
+                {
+                    commandFar.Write( needsSim && !hasSim ? "\r\nERROR\r\n" : "\r\nOK\r\n" );
+                }
             }
         }
 

@@ -69,5 +69,19 @@ namespace TwoGSMModems.Tests
             Assert.Contains("ATD+79001234567;", stub.Commands);
             Assert.False(modemNoSim.Dial("+79001234567"));
         }
+
+        [Fact]
+        public void DialCutShortByStopReturnsFalse()
+        {
+            var stub = NewStub();
+            var modem = Connect(stub);
+            stub.Answers = false;
+
+            var dial = System.Threading.Tasks.Task.Run(() => modem.Dial("+79001234567"));
+            WaitFor(() => stub.Commands.Contains("ATD+79001234567;"), "ATD");
+            modem.Stop();
+
+            Assert.False(dial.Result);
+        }
     }
 }

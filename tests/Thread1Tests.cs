@@ -34,5 +34,27 @@ namespace TwoGSMModems.Tests
                 relay.Stop();
             }
         }
+
+        [Fact]
+        public void StopEndsTheLoopBeforeTheNextStart()
+        {
+            var stubIn = NewStub();
+            var stubOut = NewStub();
+            var modemIn = Connect(stubIn);
+            var modemOut = Connect(stubOut);
+            var relay = new Thread1();
+
+            relay.Start(modemIn.AudioPort, modemOut.AudioPort);
+            System.Threading.Thread.Sleep(700);
+            relay.Stop();
+            relay.Start(modemIn.AudioPort, modemOut.AudioPort);
+            System.Threading.Thread.Sleep(700);
+            relay.Stop();
+            System.Threading.Thread.Sleep(300);
+            stubOut.ReadAudio();
+            System.Threading.Thread.Sleep(1500);
+
+            Assert.Empty(stubOut.ReadAudio());
+        }
     }
 }

@@ -25,9 +25,14 @@ namespace TwoGSMModems.Internals
 			logger.Trace(Environment.OSVersion.VersionString + " " + Environment.OSVersion.Platform + " " + Environment.OSVersion.ServicePack);
 			// The WMI query runs at once and can throw where WMI is unavailable; no exception is
 			// caught here.
-			var sysInfoWMI = from os in new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().Cast<ManagementObject>()
-								select os.GetPropertyValue("Caption");
-			var sysInfo = sysInfoWMI.FirstOrDefault();
+			object sysInfo;
+			using (var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+			using (var collection = searcher.Get())
+			{
+				var sysInfoWMI = from os in collection.Cast<ManagementObject>()
+									select os.GetPropertyValue("Caption");
+				sysInfo = sysInfoWMI.FirstOrDefault();
+			}
 			// A missing or null Caption is logged as "Unknown" instead of failing.
 			string sysName = sysInfo != null ? sysInfo.ToString() : "Unknown";
 			logger.Trace(sysName);

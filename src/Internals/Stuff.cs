@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Windows;
 
@@ -6,12 +7,12 @@ namespace TwoGSMModems.Internals
 	internal static class Stuff
 	{
 		/// <summary>
-		/// Arguments are inserted without escaping; '&amp;', '?' or spaces inside them change how
-		/// the mail client reads the link.
+		/// The subject and body are escaped, so '&amp;', '?' or line breaks inside them stay in
+		/// their own fields.
 		/// </summary>
 		public static void SendEmail(string mailto, string subject, string body)
 		{
-			Process.Start(string.Format("mailto:{0}?Subject={1}&Body={2}", mailto, subject, body));
+			Process.Start(string.Format("mailto:{0}?Subject={1}&Body={2}", mailto, Uri.EscapeDataString(subject), Uri.EscapeDataString(body)));
 		}
 
 		/// <summary>

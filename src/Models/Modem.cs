@@ -425,7 +425,17 @@ namespace TwoGSMModems.Models
         /// </summary>
         private void Port_DataReceived( object sender, SerialDataReceivedEventArgs e )
         {
-            string data = commandPort.ReadExisting();
+            // The event may still be running when CloseCommandPort closes the port and clears
+            // commandPort, so the port is taken from the sender and a failed read is dropped.
+            string data;
+            try
+            {
+                data = ( (SerialPort)sender ).ReadExisting();
+            }
+            catch
+            {
+                return;
+            }
 
             if( Settings.Default.FullDetailsLog == true )
             {
@@ -472,7 +482,7 @@ namespace TwoGSMModems.Models
         /// <summary>
         /// Only one command runs at a time. The reset comes before the write so that only an OK or
         /// ERROR arriving after this point can release the wait. Returns false on a write error, on
-        /// no reply within 10 s, or on ERROR.
+        /// no reply within 10 s, on ERROR, or when Stop or CloseModem releases the wait.
         /// </summary>
         private bool SendATCommand( string command )
         {
@@ -484,6 +494,7 @@ namespace TwoGSMModems.Models
             lock( atCommandLocker )
             {                
                 dataReceivedResetEvent.Reset();
+                dataReceivedResult = false;
 
                 // Checked again under the lock because CloseModem or Stop may have run while this
                 // thread waited for the lock.

@@ -132,7 +132,7 @@ namespace TwoGSMModems.Models
         /// <summary>
         /// Incoming-side flow: a Ring in WaitModemInCall dials out, and CONN here while waiting for
         /// the incoming side starts the audio bridge. CEND from either side resets to
-        /// WaitModemInCall.
+        /// WaitModemInCall, unless a modem is disconnected (WaitModems).
         /// </summary>
         private void ProcessMessageIn( ModemMessageType message )
         {
@@ -160,7 +160,10 @@ namespace TwoGSMModems.Models
                     }
                     break;
                 case ModemMessageType.CallEnd:
-                    ModemsManagerState = ModemsManagerState.WaitModemInCall;
+                    if( ModemsManagerState != ModemsManagerState.WaitModems )
+                    {
+                        ModemsManagerState = ModemsManagerState.WaitModemInCall;
+                    }
                     break;
             }
         }
@@ -189,7 +192,10 @@ namespace TwoGSMModems.Models
                     }
                     break;
                 case ModemMessageType.CallEnd:
-                    ModemsManagerState = ModemsManagerState.WaitModemInCall;
+                    if( ModemsManagerState != ModemsManagerState.WaitModems )
+                    {
+                        ModemsManagerState = ModemsManagerState.WaitModemInCall;
+                    }
                     break;
             }
         }

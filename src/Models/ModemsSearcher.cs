@@ -218,6 +218,8 @@ namespace TwoGSMModems.Models
 
                             devices[deviceInfo.DeviceIDShort].Add( deviceInfo );
                         }
+
+                        obj.Dispose();
                     }
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO.Ports;
 using System.Threading;
 using System.Windows;
@@ -26,9 +27,11 @@ namespace TwoGSMModems.RWThreads
 
         public void Stop()
         {
-            // Stop does not wait, so the loop may still be using the ports for up to one read
-            // timeout after this returns.
+            // Waits for the loop to leave, so a Start that follows never leaves the old loop
+            // running; this can take as long as one frame's reads and writes.
             isStopRequest = true;
+            if (thread != null)
+                thread.Join();
         }
 
         void ThreadMethod(SerialPort modemSource, SerialPort modemDestination)
@@ -59,7 +62,7 @@ namespace TwoGSMModems.RWThreads
             // The 320 here is used as milliseconds.
             Thread.Sleep(AudioBlockSize);
 
-            DateTime t0 = DateTime.Now;
+            Stopwatch t0 = Stopwatch.StartNew();
 
             while (!isStopRequest)
             {
@@ -104,7 +107,7 @@ namespace TwoGSMModems.RWThreads
                 // The schedule is kept against t0 rather than per frame, so late frames make later
                 // waits shorter. After 10 frames at 215 ms elapsed, the delta is 15 and the wait
                 // is 5 ms.
-                var deltaT1 = (DateTime.Now - t0).TotalMilliseconds - ((double)timerFrameCounter) * AudioPortBlockTimeOut;
+                var deltaT1 = t0.Elapsed.TotalMilliseconds - ((double)timerFrameCounter) * AudioPortBlockTimeOut;
                 timeOut = AudioPortBlockTimeOut - (int)deltaT1;
                 if (timeOut < 0)
                     timeOut = 0;

@@ -27,7 +27,7 @@ namespace TwoGSMModems.RWThreads
 
         public void Stop()
         {
-            // Unlike Thread1, this waits for both loops to finish, so it can block for as long as
+            // Like Thread1, this waits for both loops to finish, so it can block for as long as
             // a pending read or write takes.
             isStopRequest = true;
             thread1.Join();
@@ -51,7 +51,7 @@ namespace TwoGSMModems.RWThreads
 
             Thread.Sleep(AudioBlockSize);
 
-            DateTime t0 = DateTime.Now;
+            Stopwatch t0 = Stopwatch.StartNew();
 
             while (!isStopRequest)
             {
@@ -82,7 +82,7 @@ namespace TwoGSMModems.RWThreads
 
                 // Same drift correction as Thread1: the wait is 20 ms minus how far this frame
                 // runs past frame count × 20, and never negative.
-                var deltaT1 = (DateTime.Now - t0).TotalMilliseconds - ((double)timerFrameCounter) * AudioPortBlockTimeOut;
+                var deltaT1 = t0.Elapsed.TotalMilliseconds - ((double)timerFrameCounter) * AudioPortBlockTimeOut;
                 timeOut = AudioPortBlockTimeOut - (int)deltaT1;
                 if (timeOut < 0)
                     timeOut = 0;
