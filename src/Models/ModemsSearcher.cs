@@ -56,7 +56,7 @@ namespace TwoGSMModems.Models
 
         public event Action<IEnumerable<ModemInfo>> ModemsUpdated;
 
-        #region Perivate methods
+        #region Private methods
 
         private void SearcherThreadMethod()
         {
