@@ -283,7 +283,7 @@ namespace TwoGSMModems.Models
                     {
                         break;
                     }
-                    Thread.Sleep( 100 );
+                    Thread.Sleep( DefaultSettings.SleepPartMs );
                 }
             }
 
@@ -367,7 +367,7 @@ namespace TwoGSMModems.Models
                 {
                     break;
                 }
-                Thread.Sleep( 100 );
+                Thread.Sleep( DefaultSettings.SleepPartMs );
             }
         }
 
@@ -414,7 +414,7 @@ namespace TwoGSMModems.Models
                     {
                         break;
                     }
-                    Thread.Sleep( 100 );
+                    Thread.Sleep( DefaultSettings.SleepPartMs );
                 }
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Management;
 using System.Threading;
+using TwoGSMModems.Internals;
 
 namespace TwoGSMModems.Models
 {
@@ -76,7 +77,7 @@ namespace TwoGSMModems.Models
                     {
                         break;
                     }
-                    Thread.Sleep( 100 );
+                    Thread.Sleep( DefaultSettings.SleepPartMs );
                 }
             }
         }
