@@ -46,10 +46,8 @@ namespace TwoGSMModems.RWThreads
             byte[] emptyBuffer = new byte[AudioBlockSize];
 
             byte[] sourceBuffer = new byte[AudioBlockSize];
-            int numBytesRead = 0;
 
             byte[] destinationBuffer = new byte[AudioBlockSize];
-            int numReadDestBytes = 0;
 
             var timeOut = AudioPortBlockTimeOut;
 
@@ -68,7 +66,7 @@ namespace TwoGSMModems.RWThreads
             {
                 try
                 {
-                    numBytesRead = modemSource.Read(sourceBuffer, 0, AudioBlockSize);
+                    modemSource.Read(sourceBuffer, 0, AudioBlockSize);
                     readError1 = false;
                 }
                 catch (Exception e)
@@ -78,7 +76,7 @@ namespace TwoGSMModems.RWThreads
 
                 try
                 {
-                    numReadDestBytes = modemDestination.Read(destinationBuffer, 0, AudioBlockSize);
+                    modemDestination.Read(destinationBuffer, 0, AudioBlockSize);
                     readError2 = false;
                 }
                 catch (Exception e)

@@ -40,12 +40,10 @@ namespace TwoGSMModems.RWThreads
             AutoResetEvent resetEventRW = new AutoResetEvent(false);
 
             byte[] sourceBuffer = new byte[AudioBlockSize];
-            int numBytesRead = 0;
 
             var timeOut = AudioPortBlockTimeOut;
 
             int timerFrameCounter = 0;
-            Stopwatch sw = new Stopwatch();
 
             modemSource.ReadExisting();
 
@@ -55,19 +53,14 @@ namespace TwoGSMModems.RWThreads
 
             while (!isStopRequest)
             {
-
-                sw.Restart();
-
                 try
                 {
-                    numBytesRead = modemSource.Read(sourceBuffer, 0, AudioBlockSize);
+                    modemSource.Read(sourceBuffer, 0, AudioBlockSize);
                 }
                 catch (Exception e)
                 {
                 }
-                sw.Stop();
 
-                sw.Restart();
                 try
                 {
                     // A failed read leaves the previous block in the buffer, so that block is sent
@@ -77,7 +70,6 @@ namespace TwoGSMModems.RWThreads
                 catch (Exception e)
                 {
                 }
-                sw.Stop();
 
 
                 // Same drift correction as Thread1: the wait is 20 ms minus how far this frame
